@@ -217,7 +217,7 @@ namespace BankAccount_Search_BLL
             parameters[12].Value = cardCity;
             parameters[13].Value = phoneNumber;
 
-            object obj = GlobGetDBStr.ExcuteSQL(strSql.ToString(), parameters);
+            object obj = GlobGetDBStr.GetSingle(strSql.ToString(), parameters);
             if (obj == null)
             {
                 // 0 is returned when no identity value comes back, and the cached name table is
