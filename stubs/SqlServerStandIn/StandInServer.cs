@@ -14,6 +14,7 @@ namespace SqlServerStandIn
         // Collation 0x00D00804 with sort id 0: Chinese_PRC_CI_AS, code page 936 for VARCHAR.
         static readonly byte[] Collation = { 0x04, 0x08, 0xD0, 0x00, 0x00 };
         static readonly Encoding Ansi;
+        const string ServerName = "SqlServerStandIn";
         readonly SqliteConnection db = new SqliteConnection("Data Source=:memory:");
         readonly TcpListener listener;
 
@@ -145,12 +146,11 @@ namespace SqlServerStandIn
             w.Write((byte)5);
             w.Write(Collation);
             w.Write((byte)0);
-            string name = "SqlServerStandIn";
             w.Write((byte)0xAD); // LOGINACK
-            w.Write((ushort)(1 + 4 + 1 + 2 * name.Length + 4));
+            w.Write((ushort)(1 + 4 + 1 + 2 * ServerName.Length + 4));
             w.Write((byte)1);
             w.Write(new byte[] { 0x74, 0x00, 0x00, 0x04 });
-            BVarChar(w, name);
+            BVarChar(w, ServerName);
             w.Write(new byte[] { 15, 0, 0, 0 });
             Done(w, 0, 0, 0);
             return ms.ToArray();
@@ -252,15 +252,14 @@ namespace SqlServerStandIn
                 }
                 catch (Exception e)
                 {
-                    string server = "SqlServerStandIn";
                     w.Write((byte)0xAA); // ERROR
-                    w.Write((ushort)(4 + 1 + 1 + 2 + 2 * e.Message.Length + 1 + 2 * server.Length + 1 + 4));
+                    w.Write((ushort)(4 + 1 + 1 + 2 + 2 * e.Message.Length + 1 + 2 * ServerName.Length + 1 + 4));
                     w.Write(50000);
                     w.Write((byte)1);
                     w.Write((byte)16);
                     w.Write((ushort)e.Message.Length);
                     w.Write(Encoding.Unicode.GetBytes(e.Message));
-                    BVarChar(w, server);
+                    BVarChar(w, ServerName);
                     w.Write((byte)0);
                     w.Write(1);
                     Done(w, 0x02, 0, 0);
