@@ -45,10 +45,10 @@ namespace BankAccount_Search_BLL
             // The full trimmed account goes only to the ranking function. The LIKE filter uses
             // just its five-character prefix, e.g. "62220012345" filters on "62220%".
             parameters[1].Value = account.Trim();
-            DataSet dos = GlobGetDBStr.GetDataSet(strSql.ToString(), parameters);
-            if (dos.Tables[0].Rows.Count > 0)
+            DataSet ds = GlobGetDBStr.GetDataSet(strSql.ToString(), parameters);
+            if (ds.Tables[0].Rows.Count > 0)
             {
-                return dos.Tables[0].Rows[0][0].ToString();
+                return ds.Tables[0].Rows[0][0].ToString();
             }
             else
             {
