@@ -333,7 +333,6 @@ namespace BankAccount_Search_BLL
             // non-numeric text fails then rather than here.
             parameters[0].Value = Id;
 
-            MultiDataANalysis_Model.AccountList model = new MultiDataANalysis_Model.AccountList();
             DataSet ds = GlobGetDBStr.GetDataSet(strSql.ToString(), parameters);
             if (ds.Tables[0].Rows.Count > 0)
             {
