@@ -205,10 +205,8 @@ namespace BankAccount_Search_BLL
             parameters[5].Value = position;
             parameters[6].Value = address;
             parameters[7].Value = DBHelperComm.BaseInfo.LoginUserModel.Id;
-            DateTime dt = DateTime.Now;
             // Addtime is stored as a local-time string in this fixed format, not as a date value.
-            string date = dt.ToString("yyyy-MM-dd HH:mm:ss");
-            parameters[8].Value = date;
+            parameters[8].Value = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             parameters[9].Value = DBHelperComm.BaseInfo.LoginUserModel.DepartmentId;
             parameters[10].Value = 1;
             // Spare1, Spare2 and Spare3 carry the bank, card city and phone number. Spare1 is also
